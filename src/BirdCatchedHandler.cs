@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+public class BirdCatchedHandler : MonoBehaviour
+{
+	public void OnTurboStopped ()
+	{
+		Debug.Log ("Bird: turbo stopped");
+	}
+}
