@@ -90,7 +90,8 @@ public class ScorePanelTests
 		s = Online ("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
 		Assert.True (s.gameScore.isConnecting);
 		Assert.Contains ("(closed)", s.Command ("press Quit"));
-		Assert.False (s.gameScore.isConnecting);
+		s.Command ("wait 0.5");
+		Assert.False (s.gameScore.isConnecting || s.gameScore.lastConnectFailed);
 		silent.Stop ();
 	}
 
