@@ -84,8 +84,9 @@ public class GameScore
 			yield break;
 		}
 		HardKillWWWRequest ();
+		lastConnectFailed = www.error != null;
 		lastConnectResult = www.error;
-		if (lastConnectFailed = www.error != null) {
+		if (lastConnectFailed) {
 			yield break;
 		}
 		try {
