@@ -157,8 +157,9 @@ public class Scene
 			Application.internetReachability = rest == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 			break;
 		case "wait":
+			double seconds = double.Parse (rest, CultureInfo.InvariantCulture);
 			Stopwatch clock = Stopwatch.StartNew ();
-			while (clock.Elapsed.TotalSeconds < double.Parse (rest, CultureInfo.InvariantCulture)) {
+			while (clock.Elapsed.TotalSeconds < seconds) {
 				Host.Frame ();
 				Thread.Sleep (10);
 			}
