@@ -58,6 +58,13 @@ public class ScorePanelTests
 		return s;
 	}
 
+	// A server that takes the connection and never answers.
+	static string Silent (TcpListener listener)
+	{
+		listener.Start ();
+		return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+	}
+
 	[Fact]
 	public void OnlineFailures ()
 	{
@@ -71,8 +78,7 @@ public class ScorePanelTests
 		Assert.Contains ("[CONNECTION FAILED...] Internetconnection is currently unavailable.", s.Command ("press Ok"));
 
 		TcpListener silent = new TcpListener (IPAddress.Loopback, 0);
-		silent.Start ();
-		s = Online ("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+		s = Online (Silent (silent));
 		Assert.StartsWith ("CONNECTING... (locked)\n", s.Command ("wait 1"));
 		Assert.StartsWith ("CONNECTION FAILED...\n", s.Command ("wait 25"));
 		silent.Stop ();
@@ -86,8 +92,7 @@ public class ScorePanelTests
 		Assert.Equal ("LOCAL SCORES - TOTAL (closed)\n", s.Command ("press Quit").Split ("camera") [0]);
 
 		TcpListener silent = new TcpListener (IPAddress.Loopback, 0);
-		silent.Start ();
-		s = Online ("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+		s = Online (Silent (silent));
 		Assert.True (s.gameScore.isConnecting);
 		Assert.Contains ("(closed)", s.Command ("press Quit"));
 		s.Command ("wait 0.5");
