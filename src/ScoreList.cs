@@ -73,12 +73,12 @@ public class ScoreList : List<ScoreEntry>
 		if (i < maxCount) {
 			ScoreEntry copyentry = new ScoreEntry (srcentry);
 			Insert (i, copyentry);
+			Sort ();
 			// Trims against the fixed ScoreListLength, not maxCount, dropping the lowest entry
 			// after the insert.
 			if (Count > ScoreListLength) {
 				RemoveAt (Count - 1);
 			}
-			Sort ();
 		}
 	}
 	

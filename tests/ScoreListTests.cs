@@ -41,5 +41,7 @@ public class ScoreListTests
 			full.AppendCopyAndTrim (al);
 		}
 		Assert.Equal (ScoreList.ScoreListLength, full.Count);
+		full.AppendCopyAndTrim (new ScoreEntry ("Lo"));
+		Assert.Equal (-1, full.IndexOf ("Lo"));
 	}
 }
