@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Security;
 
 
 /// <summary>
@@ -117,16 +118,15 @@ public class ScoreList : List<ScoreEntry>
 	
 	public string ToXML (String groupname)
 	{
-		// Values are concatenated without XML escaping; names holding quotes or angle brackets end
-		// up verbatim in the output.
+		// Names and dates are escaped, so quotes or angle brackets in them stay inside their attribute.
 		String buf = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<lists>\n";
 		buf += "\t<" + groupname + " baserank=\"" + baseRank + "\">\n";
 		
 		foreach (ScoreEntry se in this) {
-			buf += "\t\t<player name=\"" + se.playerName + "\" " +
+			buf += "\t\t<player name=\"" + SecurityElement.Escape (se.playerName) + "\" " +
 				"score=\"" + se.score + "\" " +
 				"gamesplayed=\"" + se.gamesPlayed + "\" " +
-				"playedwhen=\"" + se.playedWhen + "\"/>\n";
+				"playedwhen=\"" + SecurityElement.Escape (se.playedWhen) + "\"/>\n";
 		}
 		buf += "\t</" + groupname + ">\n</lists>\n";
 		return buf;
