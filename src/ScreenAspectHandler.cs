@@ -33,7 +33,7 @@ public class ScreenAspectHandler : MonoBehaviour
 		if (camera.aspect > BaseScreenAspect) {
 			camera.orthographicSize = baseOrthoGraphicSize;
 		} else {
-			camera.orthographicSize = (baseOrthoGraphicSize * 1.5f) / camera.aspect;	
+			camera.orthographicSize = (baseOrthoGraphicSize * BaseScreenAspect) / camera.aspect;	
 		}
 	}
 	
