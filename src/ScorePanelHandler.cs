@@ -170,7 +170,7 @@ public class ScorePanelHandler : MonoBehaviour
 			int scrollindex = Mathf.Min (scoreScrollList.Count - 1, rpos - 1);
 			// Divides by Count minus 6, as if about six rows are visible; for example row 10 of 26
 			// gives 0.5. With six or fewer rows the value clamps to 0 or 1; the first row is always 0.
-			scoreScrollList.ScrollPosition = scrollindex > 0 ? Mathf.Clamp ((float)scrollindex / (scoreScrollList.Count - 6f), 0f, 1f) : 0f;
+			scoreScrollList.ScrollPosition = scrollindex > 0 ? Mathf.Clamp (scrollindex / (scoreScrollList.Count - 6f), 0f, 1f) : 0f;
 			scoreScrollList.SetSelectedItem (scrollindex);
 			if (scoreScrollList.SelectedItem != null) {
 				scoreScrollList.SelectedItem.gameObject.GetComponent<ScoreListEntryHandler> ().highlight = true;
